@@ -79,6 +79,10 @@ internal sealed class Controller : MonoBehaviour
             panel.ChangeSelection(-1);
         if (keyboard.downArrowKey.wasPressedThisFrame)
             panel.ChangeSelection(1);
+        // Digits 1-3 pick the tab with that number on its pill.
+        for (var i = 0; i < 3; i++)
+            if (keyboard[Key.Digit1 + i].wasPressedThisFrame)
+                panel.SetTab(i);
     }
 
     private void UpdateMonitor()

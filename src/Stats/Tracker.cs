@@ -537,7 +537,7 @@ namespace BlackBoxReborn.Stats
                 record.Destroyed |= destroyed;
             }
 
-            AddFeed(level, feed ?? (destroyed ? FeedKind.Destroy : FeedKind.Hit),
+            AddFeed(level, feed ?? (destroyed ? FeedKind.Destroy : FeedKind.Break),
                 who ?? string.Join(" + ", names), item.Name, lost);
         }
 

@@ -101,7 +101,7 @@ namespace BlackBoxReborn.UI
 
         /// Title row + a second line of context. If the level is still running, the kicker
         /// becomes a blinking LIVE badge, so the overlay and the report look the same.
-        public static void Header(RectTransform parent, float w, LevelStats level, string kicker)
+        public static void Header(RectTransform parent, float w, LevelStats level, string kicker = null)
         {
             Logo(parent, Pad, 18f, 40f);
 
