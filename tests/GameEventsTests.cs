@@ -88,6 +88,16 @@ public class GameEventsTests
     }
 
     [Fact]
+    public void AHurtIsACauseOnlyWhileItRunsEvenWhenItFails()
+    {
+        var output = Host.Play(Crew + "move Red 50 0 0; move Blue 60 0 0; spawn B 500; cart C1; wait 31; hurt trap C1 10; " +
+            "hit B 10; fall B; wait 1; key F6; wait 0.5; screen");
+
+        Assert.Contains("error: line 9: hurt trap C1 10:", output);
+        Assert.Contains("RECENT ACTIVITY | Environment destroyed B | -$490", Host.Texts(output));
+    }
+
+    [Fact]
     public void AFallNobodyTouchedEarlyInTheLevelIsTakenOffTheLoot()
     {
         var output = Host.Play("player Red; level Attic; spawn A 1000; spawn B 500; move Red 50 0 0; wait 1; " +
