@@ -15,7 +15,7 @@ public class HostTests
         var folder = Host.NewFolder();
         var output = Host.Play("player Red; level Attic; spawn Vase 1200; wait 1; key F6; wait 1; screen", folder);
 
-        Assert.Contains("[Info   :Black Box Reborn] Black Box Reborn 1.0.0 cargado", output);
+        Assert.Contains("[Info   : Black Box Reborn] Black Box Reborn 1.0.0 cargado", output);
         foreach (var entry in new[] { "[General]", "Language = Auto", "[Panel]", "ToggleKey = F6", "Scale = 1", "[Monitor]",
                      "Enabled = True", "PageSeconds = 7", "[HUD]", "RemainingValue = InTruck" })
             Assert.Contains(entry, ConfigOf(folder));

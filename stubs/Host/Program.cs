@@ -55,7 +55,7 @@ internal static class Program
             var info = type.GetCustomAttribute<BepInPlugin>();
             if (info == null)
                 continue;
-            Console.WriteLine($"[Info   :   BepInEx] Loading [{info.Name} {info.Version}]");
+            Console.WriteLine($"[Info   : BepInEx] Loading [{info.Name} {info.Version}]");
             manager.AddComponent(type);
         }
     }

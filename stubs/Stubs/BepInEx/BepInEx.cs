@@ -49,6 +49,6 @@ namespace BepInEx.Logging
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogError(object data) => Log("Error", data);
-        void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{source,10}] {data}");
+        void Log(string level, object data) => Console.WriteLine($"[{level,-7}: {source}] {data}");
     }
 }

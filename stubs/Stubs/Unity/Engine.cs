@@ -198,7 +198,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException ex)
             {
-                Console.WriteLine($"[Error  :     Unity] {ex.InnerException}");
+                Console.WriteLine($"[Error  : Unity] {ex.InnerException}");
             }
         }
 
