@@ -35,12 +35,14 @@ internal static class Host
     public static string[] Screens(string output) =>
         output.Split("canvas BlackBoxPanel").Skip(1).Select(s => Texts("canvas BlackBoxPanel" + s)).ToArray();
 
+    public static string ConfigPath(string folder) => Path.Combine(folder, "BepInEx", "config", "pelrivo.BlackBoxReborn.cfg");
+
     /// <summary>A game folder whose config file, written by a first start, has these edits.</summary>
     public static string Configured(params string[] edits)
     {
         var folder = NewFolder();
         Play("", folder);
-        var path = Path.Combine(folder, "BepInEx", "config", "pelrivo.BlackBoxReborn.cfg");
+        var path = ConfigPath(folder);
         var text = File.ReadAllText(path);
         foreach (var edit in edits)
             text = Regex.Replace(text, $"(?m)^{edit[..edit.IndexOf(' ')]} = .*$", edit);

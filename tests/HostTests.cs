@@ -6,8 +6,7 @@ namespace BlackBoxReborn.Tests;
 /// <summary>The plugin started through the stand-in host as BepInEx starts it.</summary>
 public class HostTests
 {
-    static string ConfigOf(string folder) =>
-        File.ReadAllText(Path.Combine(folder, "BepInEx", "config", "pelrivo.BlackBoxReborn.cfg"));
+    static string ConfigOf(string folder) => File.ReadAllText(Host.ConfigPath(folder));
 
     [Fact]
     public void ThePluginStartsWritesItsConfigAndOpensThePanelOnItsKey()

@@ -113,12 +113,10 @@ internal static class Program
                 break;
             case "drop": Get<PhysGrabObject>(a[1]).playerGrabbing.Remove(Player(a[0]).GetComponent<PhysGrabber>()); break;
             case "load":
-                Get<PhysGrabObjectImpactDetector>(a[0]).inCart = true;
-                Get<PhysGrabObjectImpactDetector>(a[0]).currentCart = Get<PhysGrabCart>(a[1]);
-                break;
             case "unload":
-                Get<PhysGrabObjectImpactDetector>(a[0]).inCart = false;
-                Get<PhysGrabObjectImpactDetector>(a[0]).currentCart = null;
+                var rider = Get<PhysGrabObjectImpactDetector>(a[0]);
+                rider.currentCart = command == "load" ? Get<PhysGrabCart>(a[1]) : null;
+                rider.inCart = rider.currentCart;
                 break;
             case "absorb": Get<ItemValuableBox>(a[0]).Absorb(Get<PhysGrabObject>(a[1])); break;
             case "hit": Get<PhysGrabObjectImpactDetector>(a[0]).Break(float.Parse(a[1]), Find(a[0]).transform.position, 1); break;
@@ -238,8 +236,9 @@ internal static class Program
         if (group)
             Console.WriteLine($"  group alpha {group.alpha:0.##} scale {t.localScale.x:0.##}");
         var text = t.GetComponent<TextMeshProUGUI>();
-        if (text && text.enabled && text.GetParsedText().Trim() != "")
-            Console.WriteLine("  " + text.GetParsedText().Replace('\n', ' ').Trim());
+        var shown = text && text.enabled ? text.GetParsedText().Replace('\n', ' ').Trim() : "";
+        if (shown != "")
+            Console.WriteLine("  " + shown);
         for (var i = 0; i < t.childCount; i++)
             Print(t.GetChild(i));
     }

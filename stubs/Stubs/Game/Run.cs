@@ -19,7 +19,7 @@ public static class SemiFunc
     public static bool RunIsTutorial() => Is(r => r.levelTutorial);
 
     static bool Is(System.Func<RunManager, Level> level) =>
-        RunManager.instance && RunManager.instance.levelCurrent && RunManager.instance.levelCurrent == level(RunManager.instance);
+        RunManager.instance && RunManager.instance.levelCurrent == level(RunManager.instance);
 
     public static bool InputDown(InputKey key) => Keyboard.current[Key.Escape].wasPressedThisFrame;
 

@@ -35,13 +35,14 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.Left;
 
         /// <summary>The text as drawn: rich-text tags left out.</summary>
-        public string GetParsedText() => richText ? Tags.Replace(text ?? "", "") : text ?? "";
+        public string GetParsedText() => Parse(text);
 
         /// <summary>Character spacing is in hundredths of an em, added after every glyph.</summary>
         public Vector2 GetPreferredValues(string value)
         {
-            var shown = richText ? Tags.Replace(value ?? "", "") : value ?? "";
-            return new Vector2(shown.Length * fontSize * (Advance + characterSpacing / 100f), fontSize * 1.2f);
+            return new Vector2(Parse(value).Length * fontSize * (Advance + characterSpacing / 100f), fontSize * 1.2f);
         }
+
+        string Parse(string value) => richText ? Tags.Replace(value ?? "", "") : value ?? "";
     }
 }
