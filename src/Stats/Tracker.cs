@@ -235,8 +235,8 @@ namespace BlackBoxReborn.Stats
                 return;
 
             var level = OpenLevel;
-            // Only valuables registered for this level count.
-            if (level == null || !Valuables.ContainsKey(valuable.GetInstanceID()))
+            // Only valuables registered for this level count, and surplus ones are never counted.
+            if (level == null || !Valuables.TryGetValue(valuable.GetInstanceID(), out var item) || item.Surplus)
                 return;
 
             level.ItemsDiscovered++;
