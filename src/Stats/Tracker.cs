@@ -302,7 +302,7 @@ namespace BlackBoxReborn.Stats
         {
             // This is true when no toucher could be identified.
             var unknown = touchers.TrueForAll(p => p.IsUnknown);
-            var byPlayer = new List<PlayerStats> { Player(level, "?") };
+            var byPlayer = new List<PlayerStats> { Player(level, PlayerStats.UnknownId) };
 
             Plugin.Log.LogInfo($"{item.Name} (${value:0}) destruido sin golpe: causa={cause.Kind} {cause.Name} " +
                                $"a los {Time.time - level.StartTime:0.0} s");
@@ -555,7 +555,7 @@ namespace BlackBoxReborn.Stats
             if (total <= 0f)
             {
                 // Sin acarreadores contabilizados: se le da el valor todo a quien lo tocó el último.
-                var player = Player(level, lastToucher ?? "?");
+                var player = Player(level, lastToucher ?? PlayerStats.UnknownId);
                 player.ValueHauled += value;
                 player.ItemsHauled += 1f;
             }
@@ -591,8 +591,8 @@ namespace BlackBoxReborn.Stats
             else
             {
                 level.Feed.Add(new FeedEvent { Kind = kind, Who = who, What = what, Value = value, Count = 1, Time = Time.time });
-                // Only the newest 8 lines are kept.
-                if (level.Feed.Count > 8)
+                // Only the newest FeedSize lines are kept.
+                if (level.Feed.Count > FeedSize)
                     level.Feed.RemoveAt(0);
             }
 
@@ -627,7 +627,7 @@ namespace BlackBoxReborn.Stats
             // The list is never empty. The unknown player "?" takes the blame when nobody is
             // found.
             if (culprits.Count == 0)
-                culprits.Add(Player(level, "?"));
+                culprits.Add(Player(level, PlayerStats.UnknownId));
 
             return culprits;
         }
@@ -676,7 +676,7 @@ namespace BlackBoxReborn.Stats
 
         private static List<PlayerStats> Culprits(LevelStats level, string? id)
         {
-            return new List<PlayerStats> { Player(level, id ?? "?") };
+            return new List<PlayerStats> { Player(level, id ?? PlayerStats.UnknownId) };
         }
 
         /// <summary>El jugador al que ve tocarlo: quien lo agarra o el último que lo agarró.</summary>
@@ -950,7 +950,7 @@ namespace BlackBoxReborn.Stats
         {
             // An unidentifiable avatar falls back to the shared unknown player "?".
             if (!Ready(avatar))
-                return Player(level, "?");
+                return Player(level, PlayerStats.UnknownId);
 
             var id = IdOf(avatar);
             var name = string.IsNullOrEmpty(avatar.playerName) ? "?" : avatar.playerName!;
@@ -970,14 +970,14 @@ namespace BlackBoxReborn.Stats
             {
                 // "?" always gets order 99, so it sorts last. Others get the next index among
                 // known players, and keep it for every level of the run.
-                order = id == "?" ? 99 : Orders.Count(o => o.Key != "?");
+                order = id == PlayerStats.UnknownId ? 99 : Orders.Count(o => o.Key != PlayerStats.UnknownId);
                 Orders[id] = order;
             }
 
             player = new PlayerStats
             {
                 Id = id,
-                Name = id == "?" ? null : (Names.TryGetValue(id, out var n) ? n : "?"),
+                Name = id == PlayerStats.UnknownId ? null : (Names.TryGetValue(id, out var n) ? n : "?"),
                 Order = order,
             };
             level.Players[id] = player;
