@@ -302,7 +302,7 @@ namespace BlackBoxReborn.Stats
         {
             // This is true when no toucher could be identified.
             var unknown = touchers.TrueForAll(p => p.IsUnknown);
-            var byPlayer = new List<PlayerStats> { Player(level, PlayerStats.UnknownId) };
+            var unknownCulprit = new List<PlayerStats> { Player(level, PlayerStats.UnknownId) };
 
             Plugin.Log.LogInfo($"{item.Name} (${value:0}) destruido sin golpe: causa={cause.Kind} {cause.Name} " +
                                $"a los {Time.time - level.StartTime:0.0} s");
@@ -314,14 +314,14 @@ namespace BlackBoxReborn.Stats
                     // generation, or within SpawnGrace seconds of the start, is taken back out of
                     // the loot instead.
                     if (!unknown || (startTimeFixed && Time.time - level.StartTime >= SpawnGrace))
-                        ApplyLoss(level, item, value, true, unknown ? byPlayer : touchers, feed: FeedKind.Fall);
+                        ApplyLoss(level, item, value, true, unknown ? unknownCulprit : touchers, feed: FeedKind.Fall);
                     else
                         Unspawn(level, item);
                     break;
 
                 case CauseKind.Hazard:
                     if (!unknown || (startTimeFixed && Time.time - level.StartTime >= SpawnGrace))
-                        ApplyLoss(level, item, value, true, byPlayer, cause.Name);
+                        ApplyLoss(level, item, value, true, unknownCulprit, cause.Name);
                     else
                         Unspawn(level, item);
                     break;
@@ -333,11 +333,11 @@ namespace BlackBoxReborn.Stats
                         ApplyLoss(level, item, value, true, new List<PlayerStats> { Player(level, cause.Player) },
                             who: cause.Player!.playerName + " (" + cause.Name + ")");
                     else
-                        ApplyLoss(level, item, value, true, byPlayer, cause.Name);
+                        ApplyLoss(level, item, value, true, unknownCulprit, cause.Name);
                     break;
 
                 case CauseKind.Enemy:
-                    ApplyLoss(level, item, value, true, byPlayer, cause.Name);
+                    ApplyLoss(level, item, value, true, unknownCulprit, cause.Name);
                     break;
 
                 default:
@@ -665,12 +665,10 @@ namespace BlackBoxReborn.Stats
                     return new List<PlayerStats> { Player(level, near) };
             }
 
-            {
-                Plugin.Log.LogInfo(
-                    $"Golpe sin culpable: {item.Name} agarrado={(physGrabObject ? physGrabObject.playerGrabbing.Count : -1)} " +
-                    $"último={item.Last.Ever ?? "-"} hace {(item.Last.Ever != null ? Time.time - item.Last.EverTime : -1f):0.0} s " +
-                    $"carrito={(physGrabObject && physGrabObject.impactDetector && physGrabObject.impactDetector.inCart)}");
-            }
+            Plugin.Log.LogInfo(
+                $"Golpe sin culpable: {item.Name} agarrado={(physGrabObject ? physGrabObject.playerGrabbing.Count : -1)} " +
+                $"último={item.Last.Ever ?? "-"} hace {(item.Last.Ever != null ? Time.time - item.Last.EverTime : -1f):0.0} s " +
+                $"carrito={(physGrabObject && physGrabObject.impactDetector && physGrabObject.impactDetector.inCart)}");
             return culprits;
         }
 
