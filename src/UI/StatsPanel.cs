@@ -166,7 +166,7 @@ internal sealed class StatsPanel : MonoBehaviour
         Ui.Place(Ui.Box(content, Theme.Border, "FooterRule", false, 1f).rectTransform, 28, Height - FooterH, Width - 56, 1);
         Ui.Place(Ui.Label(content, Loc.T("hint.panel", hotkey), 13, Theme.Faint, TextAlignmentOptions.Left, false).rectTransform,
             28, Height - FooterH + 2, Height, FooterH - 4);
-        Ui.Place(Ui.Label(content, "v1.0.0", 13, Theme.Faint, TextAlignmentOptions.Right, false).rectTransform,
+        Ui.Place(Ui.Label(content, "v" + Plugin.Version, 13, Theme.Faint, TextAlignmentOptions.Right, false).rectTransform,
             Width - 220, Height - FooterH + 2, 192, FooterH - 4);
     }
 
