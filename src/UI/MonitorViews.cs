@@ -15,7 +15,7 @@ internal static class MonitorViews
 {
     const float Pad = 34f;
 
-    public static void Header(RectTransform p, float w, string left, LevelStats level, bool live)
+    public static void Header(RectTransform p, float w, string caption, LevelStats level, bool live)
     {
         var cx = w / 2f;
         Views.Logo(p, Pad, 26f, 64f);
@@ -39,7 +39,7 @@ internal static class MonitorViews
         {
             // With no live level, the caller's text is shown in the accent colour. An empty string
             // leaves the right side blank.
-            right.text = left;
+            right.text = caption;
             right.color = Theme.Accent;
         }
         // The label starts at the centre and ends at w - Pad. For w = 1180 it starts at x = 590,
@@ -100,12 +100,12 @@ internal static class MonitorViews
         var latest = level.Feed.Count > 0 ? level.Feed[^1] : null;
         if (latest != null)
         {
-            var (line, what, color) = Views.Describe(latest);
+            var (line, tail, color) = Views.Describe(latest);
             Ui.Place(Ui.Box(p, Theme.Border, "Rule", false, 1f).rectTransform, x + 26, y + h - 58 - 4, iw - 52, 2);
             Views.Dot(p, x + 26, y + h - 29 - 9, 18, color);
             Ui.Place(Ui.Label(p, line, 34, Theme.Muted, TextAlignmentOptions.Left, false).rectTransform,
                 x + 58, y + h - 58, iw * 0.68f, 58);
-            Ui.Place(Ui.Display(Ui.Label(p, what, 40, color, TextAlignmentOptions.Right)).rectTransform,
+            Ui.Place(Ui.Display(Ui.Label(p, tail, 40, color, TextAlignmentOptions.Right)).rectTransform,
                 x + iw * 0.70f, y + h - 58, iw * 0.30f - 26, 58);
             // The latest-destruction strip takes the bottom 58 units. Shrinking h keeps the
             // ranking and the empty text above it.

@@ -468,10 +468,9 @@ namespace BlackBoxReborn.UI
             }
 
             const float rowH = 32f;
-            int perColumn = Mathf.Max(1, Mathf.FloorToInt((h - content - 8f) / rowH));
+            int capacity = Mathf.Max(1, Mathf.FloorToInt((h - content - 8f) / rowH));
             // Cards wider than 700 split items across two columns with a 30 gap.
             int columns = w > 700f ? 2 : 1;
-            int capacity = perColumn;
             int shown = Mathf.Min(items.Count, capacity * columns);
             int hidden = items.Count - shown;
             // When the list overflows, the last slot is given up to the "+N more" line. For
